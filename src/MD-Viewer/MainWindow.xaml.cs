@@ -258,16 +258,16 @@ public partial class MainWindow : Window
         }),
         about = new
         {
-            name = "DrareRen MD Viewer",
+            name = AppInfo.ProductName,
             version = AppInfo.Version,
             copyright = AppInfo.Copyright,
-            company = "DrareRen GmbH",
-            street = "Musterstr. 1",
-            city = "12345 Musterstadt",
-            country = "Deutschland",
-            phone = "+49 000 0000000",
-            email = "info@drareren.example",
-            website = "https://www.drareren.example"
+            company = AppInfo.CompanyName,
+            street = AppInfo.Street,
+            city = AppInfo.City,
+            country = AppInfo.Country,
+            phone = AppInfo.Phone,
+            email = AppInfo.Email,
+            website = AppInfo.Website
         }
     });
 
