@@ -141,7 +141,7 @@ function showDocument(doc) {
     `${doc.words.toLocaleString('de-DE')} Wörter · ${formatSize(doc.size)} · Geändert am ${doc.modified}`;
   $('front-matter').hidden = doc.frontMatter == null;
   $('front-matter').querySelector('pre').textContent = doc.frontMatter ?? '';
-  if (plainText) $('toc').replaceChildren(); else showToc();
+  showToc();
   applyView();
 
   if (doc.preserveScroll) $('doc').scrollTop = scrollTop;
