@@ -1,5 +1,3 @@
-using System.IO;
-
 namespace DrareRen.MdViewer;
 
 /// <summary>Content-Type of the files that a document shows or links to through the doc host.</summary>

@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
-using DrareRen.MdViewer;
 
-namespace LanreZa.Tests;
+namespace DrareRen.MdViewer.Tests;
 
 public class SettingsTests
 {

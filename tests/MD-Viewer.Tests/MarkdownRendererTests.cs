@@ -1,7 +1,6 @@
 using System.Text;
-using DrareRen.MdViewer;
 
-namespace LanreZa.Tests;
+namespace DrareRen.MdViewer.Tests;
 
 public class MarkdownRendererTests
 {
