@@ -10,7 +10,7 @@ namespace DrareRen.MdViewer;
 /// <summary>Result of rendering one markdown document.</summary>
 public sealed record RenderedDocument(
     string Html,          // rendered HTML body of the document
-    string Title,         // first H1, if any
+    string? Title,        // first H1, if any
     int Words,            // word count excluding fenced code blocks
     string? FrontMatter); // raw YAML block text, if present
 
@@ -44,7 +44,7 @@ public static partial class MarkdownRenderer
         string bodyHtml = Markdown.ToHtml(doc, Pipeline);
         int words = WordRegex().Matches(StripMarkup(markdown)).Count;
 
-        return new RenderedDocument(bodyHtml, title!, words, frontMatter);
+        return new RenderedDocument(bodyHtml, title, words, frontMatter);
     }
 
     public static RenderedDocument RenderFile(string path)
