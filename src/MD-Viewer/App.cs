@@ -20,7 +20,7 @@ public partial class App : Application
     private static void OnUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
     {
         MessageBox.Show("Ein unerwarteter Fehler ist aufgetreten:\n\n" + e.Exception.Message,
-                        "DrareRen MD Viewer", MessageBoxButton.OK, MessageBoxImage.Error);
+                        AppInfo.ProductName, MessageBoxButton.OK, MessageBoxImage.Error);
         e.Handled = true;
     }
 }

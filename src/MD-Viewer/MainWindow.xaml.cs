@@ -17,7 +17,7 @@ public partial class MainWindow : Window
 {
     private const string AppHost = "app.drareren.example";
     private const string DocHost = "doc.drareren.example";
-    private const string ShellUrl = "https://app.drareren.example/index.html";
+    private const string ShellUrl = $"https://{AppHost}/index.html";
 
     private static readonly string[] MarkdownExtensions = [".md", ".markdown", ".mdown", ".mkd", ".mkdn", ".mdx", ".txt"];
     private static readonly JsonSerializerOptions JsonOptions = new() { PropertyNamingPolicy = JsonNamingPolicy.CamelCase };
@@ -64,7 +64,7 @@ public partial class MainWindow : Window
         catch (WebView2RuntimeNotFoundException)
         {
             if (MessageBox.Show("Für den DrareRen MD Viewer wird die Microsoft Edge WebView2 Runtime benötigt.\n\nMöchten Sie die Download-Seite jetzt öffnen?",
-                    "DrareRen MD Viewer", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
+                    AppInfo.ProductName, MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
             {
                 OpenExternal("https://developer.microsoft.com/microsoft-edge/webview2/");
             }
@@ -316,7 +316,7 @@ public partial class MainWindow : Window
                 _settings.Save();
             }
 
-            Title = $"{info.Name} – DrareRen MD Viewer";
+            Title = $"{info.Name} – {AppInfo.ProductName}";
 
             Post(new
             {
@@ -373,7 +373,7 @@ public partial class MainWindow : Window
         _watcher?.Dispose();
         _watcher = null;
         _currentFile = null;
-        Title = "DrareRen MD Viewer";
+        Title = AppInfo.ProductName;
         Post(new { type = "closed" });
         SendSettings();
     }
