@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Linq;
-using DrareRen.MdViewer;
 
 namespace DrareRen.MdViewer;
 
